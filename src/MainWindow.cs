@@ -679,14 +679,15 @@ namespace LormeTo_RT_Anonymizer_MG
                 }
 
                 // Convert.ToDateTime parses with the current culture, so a stored text that it
-                // cannot read throws here.
+                // cannot read throws here. Without kept time stamps the other dates take the
+                // instance creation date, so a date element that the file lacks is not restored.
                 if (originalInstanceDate != "") dcm.FindFirst(TagHelper.InstanceCreationDate).DData = Convert.ToDateTime(originalInstanceDate);
-                if (originalStudyDate != "") dcm.FindFirst(TagHelper.StudyDate).DData = Convert.ToDateTime(originalStudyDate);
-                if (originalSeriesDate != "") dcm.FindFirst(TagHelper.SeriesDate).DData = Convert.ToDateTime(originalSeriesDate);
-                if (originalAcquisitionDate != "") dcm.FindFirst(TagHelper.AcquisitionDate).DData = Convert.ToDateTime(originalAcquisitionDate);
-                if (originalContentDate != "") dcm.FindFirst(TagHelper.ContentDate).DData = Convert.ToDateTime(originalContentDate);
-                if (originalCreationDate != "") dcm.FindFirst(TagHelper.CreationDate).DData = Convert.ToDateTime(originalCreationDate);
-                if (originalBirthDate != "") dcm.FindFirst(TagHelper.PatientBirthDate).DData = Convert.ToDateTime(originalBirthDate);
+                if (originalStudyDate != "" && dcm.FindFirst(TagHelper.StudyDate) != null) dcm.FindFirst(TagHelper.StudyDate).DData = Convert.ToDateTime(originalStudyDate);
+                if (originalSeriesDate != "" && dcm.FindFirst(TagHelper.SeriesDate) != null) dcm.FindFirst(TagHelper.SeriesDate).DData = Convert.ToDateTime(originalSeriesDate);
+                if (originalAcquisitionDate != "" && dcm.FindFirst(TagHelper.AcquisitionDate) != null) dcm.FindFirst(TagHelper.AcquisitionDate).DData = Convert.ToDateTime(originalAcquisitionDate);
+                if (originalContentDate != "" && dcm.FindFirst(TagHelper.ContentDate) != null) dcm.FindFirst(TagHelper.ContentDate).DData = Convert.ToDateTime(originalContentDate);
+                if (originalCreationDate != "" && dcm.FindFirst(TagHelper.CreationDate) != null) dcm.FindFirst(TagHelper.CreationDate).DData = Convert.ToDateTime(originalCreationDate);
+                if (originalBirthDate != "" && dcm.FindFirst(TagHelper.PatientBirthDate) != null) dcm.FindFirst(TagHelper.PatientBirthDate).DData = Convert.ToDateTime(originalBirthDate);
 
 
 
