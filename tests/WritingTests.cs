@@ -47,7 +47,11 @@ public sealed class WritingTests : IDisposable
         Assert.Equal("1.2.3.7", item.GetString(DicomTag.ReferencedSOPInstanceUID));
         // ISO_IR 100 umlauts keep their single bytes.
         Assert.Equal("Müller^Jürgen", read.FindFirst(TagHelper.PatientName).DData);
-        Assert.Contains((byte)0xFC, File.ReadAllBytes(written));
+        var bytes = File.ReadAllBytes(written);
+        Assert.Contains((byte)0xFC, bytes);
+        // Odd values are padded: a UID with NUL, other text with a space.
+        Assert.True(bytes.AsSpan().IndexOf("1.2.3.999\0"u8) > 0);
+        Assert.True(bytes.AsSpan().IndexOf("Linac B "u8) > 0);
     }
 
     [Fact]
