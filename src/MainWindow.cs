@@ -174,35 +174,34 @@ namespace LormeTo_RT_Anonymizer_MG
                     }
 
                     count++;
-                    Dicom.DicomFile dosedcm = Dicom.DicomFile.Open(dose);
-                    // Only the first item of the referenced plan sequence is used. It must exist
-                    // here: this read sits outside the try below, so a dose with no referenced
-                    // plan item ends the whole handler with an exception.
-                    string refplanSOP = dosedcm.Dataset.GetSequence(Dicom.DicomTag.ReferencedRTPlanSequence).First().GetString(Dicom.DicomTag.ReferencedSOPInstanceUID);
-                    //progress              
-                    await Task.Delay(1);
-                    // count is increased before this division, so the last dose reaches 100. For
-                    // example, 3 doses give 33, 66 and 100. npDose cannot be zero here because the
-                    // loop only runs when at least one RTDOSE exists.
-                    progressBar.Value = count * 100 / npDose;
-
-                    bool foundplan = false;
-                    // The scan stops at the first plan whose SOP Instance UID equals the dose's
-                    // reference, and every RTPLAN file is read in full on each dose.
-                    foreach (var plan in toAnonymize2.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTPLAN"))
-                    {
-                        var plandcm = DICOMObject.Read(plan);
-                        string planSOP = plandcm.FindFirst(TagHelper.SOPInstanceUID).DData.ToString();
-
-                        if (refplanSOP == planSOP)
-                        {
-                            foundplan = true;
-                            break;
-                        }
-                    }
-
                     try
                     {
+                        Dicom.DicomFile dosedcm = Dicom.DicomFile.Open(dose);
+                        // Only the first item of the referenced plan sequence is used. A dose
+                        // with no referenced plan item is reported by the catch below and skipped.
+                        string refplanSOP = dosedcm.Dataset.GetSequence(Dicom.DicomTag.ReferencedRTPlanSequence).First().GetString(Dicom.DicomTag.ReferencedSOPInstanceUID);
+                        //progress              
+                        await Task.Delay(1);
+                        // count is increased before this division, so the last dose reaches 100. For
+                        // example, 3 doses give 33, 66 and 100. npDose cannot be zero here because the
+                        // loop only runs when at least one RTDOSE exists.
+                        progressBar.Value = count * 100 / npDose;
+
+                        bool foundplan = false;
+                        // The scan stops at the first plan whose SOP Instance UID equals the dose's
+                        // reference, and every RTPLAN file is read in full on each dose.
+                        foreach (var plan in toAnonymize2.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTPLAN"))
+                        {
+                            var plandcm = DICOMObject.Read(plan);
+                            string planSOP = plandcm.FindFirst(TagHelper.SOPInstanceUID).DData.ToString();
+
+                            if (refplanSOP == planSOP)
+                            {
+                                foundplan = true;
+                                break;
+                            }
+                        }
+
                         if (foundplan == false)
                         {
                             //dose has no plan - try to create a dummy-plan based on the RP-template 
@@ -770,10 +769,10 @@ namespace LormeTo_RT_Anonymizer_MG
                 {
                     Dicom.DicomFile dcmImage = Dicom.DicomFile.Open(outputfilePath);
                     DicomPixelData pixelData = DicomPixelData.Create(dcmImage.Dataset);
-                    // Only frame 0 is read. The zero buffer has the same length as that frame, so
-                    // the dimensions in the header still fit.
+                    // Frame 0 gives the size of one frame. The zero buffer holds as many frames as
+                    // the header counts, so its dimensions and number of frames still fit.
                     var originalRawBytes = pixelData.GetFrame(0).Data;
-                    var modifiedRawBytes = new byte[originalRawBytes.Length];
+                    var modifiedRawBytes = new byte[originalRawBytes.Length * pixelData.NumberOfFrames];
                     for (int i = 0; i < originalRawBytes.Length; i++)
                     {
                         modifiedRawBytes[i] = 0;
@@ -936,10 +935,10 @@ namespace LormeTo_RT_Anonymizer_MG
         {
             DateTime aDate = DateTime.Now;
             // The date parts are not zero-padded, so different times can give the same digits. The
-            // digits of a new GUID are appended to set the results apart. The result is cut to 60
-            // characters.
-            string tag = aDate.Month.ToString() + aDate.Day.ToString() + "." + aDate.Hour.ToString() + aDate.Minute.ToString() + aDate.Second.ToString() + aDate.Millisecond.ToString();
-            string date_suffix = string.Concat(Guid.NewGuid().ToString().Where(char.IsDigit));
+            // digits of a new GUID are appended to set the results apart. No part begins with a
+            // zero, as a UID requires. The result is cut to 60 characters.
+            string tag = aDate.Month.ToString() + aDate.Day.ToString() + "." + long.Parse(aDate.Hour.ToString() + aDate.Minute.ToString() + aDate.Second.ToString() + aDate.Millisecond.ToString());
+            string date_suffix = string.Concat(Guid.NewGuid().ToString().Where(char.IsDigit)).TrimStart('0');
             string retval = orgroot + "." + tag + "." + date_suffix;
             retval = (retval.Length > 60) ? retval.Substring(0, 60) : retval;
             return retval;
@@ -949,11 +948,11 @@ namespace LormeTo_RT_Anonymizer_MG
         {
             DateTime aDate = DateTime.Now;
             // The result is cut to 64 characters, the DICOM maximum for a UID. Month, day and time
-            // parts are not zero-padded.
-            string tag = aDate.Month.ToString() + aDate.Day.ToString() + "." + aDate.Hour.ToString() + aDate.Second.ToString() + aDate.Minute.ToString() + aDate.Millisecond.ToString();
+            // parts are not zero-padded, and no part begins with a zero, as a UID requires.
+            string tag = aDate.Month.ToString() + aDate.Day.ToString() + "." + long.Parse(aDate.Hour.ToString() + aDate.Second.ToString() + aDate.Minute.ToString() + aDate.Millisecond.ToString());
             // Only the decimal digits of the GUID are kept, because a UID may contain only digits
-            // and dots.
-            string date_suffix = string.Concat(Guid.NewGuid().ToString().Where(char.IsDigit));
+            // and dots. Its version digit 4 keeps the part from being empty.
+            string date_suffix = string.Concat(Guid.NewGuid().ToString().Where(char.IsDigit)).TrimStart('0');
             string retval = orgroot + "." + tag + "." + date_suffix;
             retval = (retval.Length > 64) ? retval.Substring(0, 64) : retval;
             return retval;
@@ -1265,27 +1264,27 @@ namespace LormeTo_RT_Anonymizer_MG
 
                     }
                     count++;
-                    Dicom.DicomFile dosedcm = Dicom.DicomFile.Open(dose);
-                    string refplanSOP = dosedcm.Dataset.GetSequence(Dicom.DicomTag.ReferencedRTPlanSequence).First().GetString(Dicom.DicomTag.ReferencedSOPInstanceUID);
-                    //progress              
-                    await Task.Delay(1);
-                    progressBar.Value = count * 100 / npDose;
-
-                    bool foundplan = false;
-                    foreach (var plan in toAnonymize2.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTPLAN"))
-                    {
-                        var plandcm = DICOMObject.Read(plan);
-                        string planSOP = plandcm.FindFirst(TagHelper.SOPInstanceUID).DData.ToString();
-
-                        if (refplanSOP == planSOP)
-                        {
-                            foundplan = true;
-                            break;
-                        }
-                    }
-
                     try
                     {
+                        Dicom.DicomFile dosedcm = Dicom.DicomFile.Open(dose);
+                        string refplanSOP = dosedcm.Dataset.GetSequence(Dicom.DicomTag.ReferencedRTPlanSequence).First().GetString(Dicom.DicomTag.ReferencedSOPInstanceUID);
+                        //progress              
+                        await Task.Delay(1);
+                        progressBar.Value = count * 100 / npDose;
+
+                        bool foundplan = false;
+                        foreach (var plan in toAnonymize2.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTPLAN"))
+                        {
+                            var plandcm = DICOMObject.Read(plan);
+                            string planSOP = plandcm.FindFirst(TagHelper.SOPInstanceUID).DData.ToString();
+
+                            if (refplanSOP == planSOP)
+                            {
+                                foundplan = true;
+                                break;
+                            }
+                        }
+
                         if (foundplan == false)
                         {
                             //dose has no plan - try to create a dummy-plan based on the RP-template 

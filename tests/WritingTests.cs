@@ -105,12 +105,13 @@ public sealed class WritingTests : IDisposable
         Assert.Throws<ArgumentOutOfRangeException>(() => pixelData.GetFrame(2));
 
         var original = pixelData.GetFrame(0).Data;
-        image.Dataset.AddOrUpdatePixelData(DicomVR.OB, new MemoryByteBuffer(new byte[original.Length]));
+        image.Dataset.AddOrUpdatePixelData(DicomVR.OB, new MemoryByteBuffer(new byte[original.Length * pixelData.NumberOfFrames]));
         var cleared = Path.Combine(set.Folder, "CT_cleared.dcm");
         image.Save(cleared);
 
-        var frame = DicomPixelData.Create(DicomFile.Open(cleared).Dataset).GetFrame(0).Data;
-        Assert.Equal(new byte[12], frame);
+        var clearedPixels = DicomPixelData.Create(DicomFile.Open(cleared).Dataset);
+        Assert.Equal(new byte[12], clearedPixels.GetFrame(0).Data);
+        Assert.Equal(new byte[12], clearedPixels.GetFrame(1).Data);
         Assert.Equal("CT", DicomFile.Open(cleared).Dataset.GetString(DicomTag.Parse("0008,0060")));
     }
 

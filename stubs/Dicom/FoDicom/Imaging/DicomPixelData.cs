@@ -22,6 +22,16 @@ namespace Dicom.Imaging
             return new DicomPixelData(dataset.Object);
         }
 
+        // Number of Frames (0028,0008), 1 when the dataset has none.
+        public int NumberOfFrames
+        {
+            get
+            {
+                var frames = dcm.Get(TagHelper.NumberOfFrames.Number);
+                return frames == null ? 1 : int.Parse(ElementFactory.TextOf(frames));
+            }
+        }
+
         // Frame n of native pixel data: Rows x Columns x SamplesPerPixel x BitsAllocated/8 bytes,
         // starting at n times that size.
         public IByteBuffer GetFrame(int frame)

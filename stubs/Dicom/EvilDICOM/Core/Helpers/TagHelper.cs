@@ -34,6 +34,7 @@ namespace EvilDICOM.Core.Helpers
         internal static readonly Tag StudyID = new Tag("00200010");
         public static readonly Tag FrameOfReferenceUID = new Tag("00200052");
         internal static readonly Tag SamplesPerPixel = new Tag("00280002");
+        internal static readonly Tag NumberOfFrames = new Tag("00280008");
         internal static readonly Tag Rows = new Tag("00280010");
         internal static readonly Tag Columns = new Tag("00280011");
         internal static readonly Tag BitsAllocated = new Tag("00280100");
