@@ -773,7 +773,7 @@ namespace LormeTo_RT_Anonymizer_MG
                     // the header counts, so its dimensions and number of frames still fit.
                     var originalRawBytes = pixelData.GetFrame(0).Data;
                     var modifiedRawBytes = new byte[originalRawBytes.Length * pixelData.NumberOfFrames];
-                    for (int i = 0; i < originalRawBytes.Length; i++)
+                    for (int i = 0; i < modifiedRawBytes.Length; i++)
                     {
                         modifiedRawBytes[i] = 0;
                     }
