@@ -96,8 +96,8 @@ namespace LormeTo_RT_Anonymizer_MG
             runButton.IsEnabled = false;
 
             int count = 0;
-            var dir2 = inputFolderPath;
-            var toAnonymize2 = Enumerable.Empty<string>();
+            var dir = inputFolderPath;
+            var toAnonymize = Enumerable.Empty<string>();
             if (subDirCheckBox.IsChecked == false)
             {
                 // The filter keeps only files that fo-dicom can open and that have a Modality
@@ -105,22 +105,22 @@ namespace LormeTo_RT_Anonymizer_MG
                 // containing "_ignore" are skipped so that the backup copies made before a
                 // CyberKnife conversion are never treated as input. The result is a lazy LINQ
                 // query, so every Count or foreach reopens each file.
-                toAnonymize2 = Directory.GetFiles(dir2).Where(f => DumpSingleDicomTag(f, "0008,0060") != "fail" & !Path.GetFileName(f).Contains("_ignore"));
+                toAnonymize = Directory.GetFiles(dir).Where(f => DumpSingleDicomTag(f, "0008,0060") != "fail" & !Path.GetFileName(f).Contains("_ignore"));
             }
             else
             {
-                toAnonymize2 = Directory.GetFiles(dir2, "*", SearchOption.AllDirectories).Where(f => DumpSingleDicomTag(f, "0008,0060") != "fail" & !Path.GetFileName(f).Contains("_ignore"));
+                toAnonymize = Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Where(f => DumpSingleDicomTag(f, "0008,0060") != "fail" & !Path.GetFileName(f).Contains("_ignore"));
             }
-            var npDose = toAnonymize2.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTDOSE").Count();
+            var npDose = toAnonymize.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTDOSE").Count();
             if (TryDummyCheckBox.IsChecked == true)
             {
                 // convert CK-Doses
                 ShowLogMsg("New Dummy-Plan creation progress has started\n");
 
                 ProgressTextBlock.Text = "Processing Dose-Files for Dummy-Plan creation ....";
-                // toAnonymize2 is enumerated again here, so every file in the folder is reopened
+                // toAnonymize is enumerated again here, so every file in the folder is reopened
                 // for each pass. Later passes see files created by earlier ones.
-                foreach (var dose in toAnonymize2.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTDOSE"))
+                foreach (var dose in toAnonymize.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTDOSE"))
                 {
                     if (DumpSingleDicomTag(dose, "0008,1090").ToLower().Replace(" ", "").Contains("cyberknife") && CK_CheckBox.IsChecked == true)
                     {
@@ -190,7 +190,7 @@ namespace LormeTo_RT_Anonymizer_MG
                         bool foundplan = false;
                         // The scan stops at the first plan whose SOP Instance UID equals the dose's
                         // reference, and every RTPLAN file is read in full on each dose.
-                        foreach (var plan in toAnonymize2.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTPLAN"))
+                        foreach (var plan in toAnonymize.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTPLAN"))
                         {
                             var plandcm = DICOMObject.Read(plan);
                             string planSOP = plandcm.FindFirst(TagHelper.SOPInstanceUID).DData.ToString();
@@ -214,7 +214,7 @@ namespace LormeTo_RT_Anonymizer_MG
                             // Reference UID, and the first match in enumeration order wins. Both
                             // values are "fail" when the tag is missing, so two files that both
                             // lack it also match.
-                            foreach (var ss in toAnonymize2.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTSTRUCT"))
+                            foreach (var ss in toAnonymize.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTSTRUCT"))
                             {
 
                                 var ssdcm = DICOMObject.Read(ss);
@@ -1207,22 +1207,22 @@ namespace LormeTo_RT_Anonymizer_MG
                 runButton.IsEnabled = false;
 
                 int count = 0;
-                var dir2 = inputFolderPath;
-                var toAnonymize2 = Enumerable.Empty<string>();
+                var dir = inputFolderPath;
+                var toAnonymize = Enumerable.Empty<string>();
                 if (subDirCheckBox.IsChecked == false)
                 {
-                    toAnonymize2 = Directory.GetFiles(dir2).Where(f => DumpSingleDicomTag(f, "0008,0060") != "fail" & !Path.GetFileName(f).Contains("_ignore"));
+                    toAnonymize = Directory.GetFiles(dir).Where(f => DumpSingleDicomTag(f, "0008,0060") != "fail" & !Path.GetFileName(f).Contains("_ignore"));
                 }
                 else
                 {
-                    toAnonymize2 = Directory.GetFiles(dir2, "*", SearchOption.AllDirectories).Where(f => DumpSingleDicomTag(f, "0008,0060") != "fail" & !Path.GetFileName(f).Contains("_ignore"));
+                    toAnonymize = Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Where(f => DumpSingleDicomTag(f, "0008,0060") != "fail" & !Path.GetFileName(f).Contains("_ignore"));
                 }
-                var npDose = toAnonymize2.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTDOSE").Count();
+                var npDose = toAnonymize.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTDOSE").Count();
 
                 ShowLogMsg("New Dummy-Plan creation progress has started\n");
 
                 ProgressTextBlock.Text = "Processing Dose-Files for Dummy-Plan creation ....";
-                foreach (var dose in toAnonymize2.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTDOSE"))
+                foreach (var dose in toAnonymize.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTDOSE"))
                 {
                     if (DumpSingleDicomTag(dose, "0008,1090").ToLower().Replace(" ", "").Contains("cyberknife") && CK_CheckBox.IsChecked == true)
                     {
@@ -1273,7 +1273,7 @@ namespace LormeTo_RT_Anonymizer_MG
                         progressBar.Value = count * 100 / npDose;
 
                         bool foundplan = false;
-                        foreach (var plan in toAnonymize2.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTPLAN"))
+                        foreach (var plan in toAnonymize.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTPLAN"))
                         {
                             var plandcm = DICOMObject.Read(plan);
                             string planSOP = plandcm.FindFirst(TagHelper.SOPInstanceUID).DData.ToString();
@@ -1293,7 +1293,7 @@ namespace LormeTo_RT_Anonymizer_MG
                             string doseStudyUID = DumpSingleDicomTag(dose, "0020,000D");
                             string frameUID = DumpSingleDicomTag(dose, "0020,0052");
                             bool foundss = false;
-                            foreach (var ss in toAnonymize2.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTSTRUCT"))
+                            foreach (var ss in toAnonymize.Where(x => DumpSingleDicomTag(x, "0008,0060") == "RTSTRUCT"))
                             {
 
                                 var ssdcm = DICOMObject.Read(ss);
