@@ -152,22 +152,22 @@ namespace LormeTo_RT_Anonymizer_MG
                         // throws here.
                         dcm.FindFirst(TagHelper.DoseSummationType).DData = "PLAN";
 
-                        string instancenum = "1.2.666.11111";
-                        var Sequence = new Sequence() { Tag = TagHelper.ReferencedRTPlanSequence };
-                        List<DICOMObject> S = new List<DICOMObject>();
+                        string orgRoot = "1.2.666.11111";
+                        var sequence = new Sequence() { Tag = TagHelper.ReferencedRTPlanSequence };
+                        List<DICOMObject> items = new List<DICOMObject>();
 
-                        var O = new DICOMObject();
+                        var item = new DICOMObject();
 
                         // This is the standard RT Plan Storage SOP Class UID, so the new reference
                         // points at a plan.
-                        O.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPClassUID, DData = "1.2.840.10008.5.1.4.1.1.481.5" });
+                        item.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPClassUID, DData = "1.2.840.10008.5.1.4.1.1.481.5" });
                         // The new random UID is the only plan reference this converted dose holds.
                         // No existing RTPLAN carries it, so the plan search below finds nothing
                         // and a dummy plan is built with exactly this UID as its SOP Instance UID.
-                        O.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPInstanceUID, DData = GenerateInstanceUID(instancenum) });
-                        S.Add(O);
-                        Sequence.SetData(S.ToArray());
-                        dcm.ReplaceOrAdd(Sequence);
+                        item.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPInstanceUID, DData = GenerateInstanceUID(orgRoot) });
+                        items.Add(item);
+                        sequence.SetData(items.ToArray());
+                        dcm.ReplaceOrAdd(sequence);
                         dcm.Write(dose);
                         ShowLogMsg(" CyberKnife-Dose " + Path.GetFileName(dose) + " was successfully converted.");
 
@@ -283,18 +283,18 @@ namespace LormeTo_RT_Anonymizer_MG
                                     dummydcm.ReplaceOrAdd(planDescr);
                                 }
 
-                                var Sequence = new Sequence() { Tag = TagHelper.ReferencedStructureSetSequence };
-                                List<DICOMObject> S = new List<DICOMObject>();
+                                var sequence = new Sequence() { Tag = TagHelper.ReferencedStructureSetSequence };
+                                List<DICOMObject> items = new List<DICOMObject>();
 
-                                var O = new DICOMObject();
+                                var item = new DICOMObject();
 
                                 // This is the standard RT Structure Set Storage SOP Class UID. The
                                 // sequence links the dummy plan to the structure set found above.
-                                O.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPClassUID, DData = "1.2.840.10008.5.1.4.1.1.481.3" });
-                                O.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPInstanceUID, DData = ssSOP });
-                                S.Add(O);
-                                Sequence.SetData(S.ToArray());
-                                dummydcm.ReplaceOrAdd(Sequence);
+                                item.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPClassUID, DData = "1.2.840.10008.5.1.4.1.1.481.3" });
+                                item.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPInstanceUID, DData = ssSOP });
+                                items.Add(item);
+                                sequence.SetData(items.ToArray());
+                                dummydcm.ReplaceOrAdd(sequence);
                                 // Setting the study UID from the dose puts the dummy plan in the
                                 // same study as its dose.
                                 dummydcm.FindFirst(TagHelper.StudyInstanceUID).DData = doseStudyUID;
@@ -1248,17 +1248,17 @@ namespace LormeTo_RT_Anonymizer_MG
 
                         dcm.FindFirst(TagHelper.DoseSummationType).DData = "PLAN";
 
-                        string instancenum = "1.2.666.11111";
-                        var Sequence = new Sequence() { Tag = TagHelper.ReferencedRTPlanSequence };
-                        List<DICOMObject> S = new List<DICOMObject>();
+                        string orgRoot = "1.2.666.11111";
+                        var sequence = new Sequence() { Tag = TagHelper.ReferencedRTPlanSequence };
+                        List<DICOMObject> items = new List<DICOMObject>();
 
-                        var O = new DICOMObject();
+                        var item = new DICOMObject();
 
-                        O.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPClassUID, DData = "1.2.840.10008.5.1.4.1.1.481.5" });
-                        O.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPInstanceUID, DData = GenerateInstanceUID(instancenum) });
-                        S.Add(O);
-                        Sequence.SetData(S.ToArray());
-                        dcm.ReplaceOrAdd(Sequence);
+                        item.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPClassUID, DData = "1.2.840.10008.5.1.4.1.1.481.5" });
+                        item.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPInstanceUID, DData = GenerateInstanceUID(orgRoot) });
+                        items.Add(item);
+                        sequence.SetData(items.ToArray());
+                        dcm.ReplaceOrAdd(sequence);
                         dcm.Write(dose);
                         ShowLogMsg(" CyberKnife-Dose " + Path.GetFileName(dose) + " was successfully converted.");
 
@@ -1343,16 +1343,16 @@ namespace LormeTo_RT_Anonymizer_MG
                                     dummydcm.ReplaceOrAdd(planDescr);
                                 }
 
-                                var Sequence = new Sequence() { Tag = TagHelper.ReferencedStructureSetSequence };
-                                List<DICOMObject> S = new List<DICOMObject>();
+                                var sequence = new Sequence() { Tag = TagHelper.ReferencedStructureSetSequence };
+                                List<DICOMObject> items = new List<DICOMObject>();
 
-                                var O = new DICOMObject();
+                                var item = new DICOMObject();
 
-                                O.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPClassUID, DData = "1.2.840.10008.5.1.4.1.1.481.3" });
-                                O.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPInstanceUID, DData = ssSOP });
-                                S.Add(O);
-                                Sequence.SetData(S.ToArray());
-                                dummydcm.ReplaceOrAdd(Sequence);
+                                item.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPClassUID, DData = "1.2.840.10008.5.1.4.1.1.481.3" });
+                                item.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPInstanceUID, DData = ssSOP });
+                                items.Add(item);
+                                sequence.SetData(items.ToArray());
+                                dummydcm.ReplaceOrAdd(sequence);
                                 dummydcm.FindFirst(TagHelper.StudyInstanceUID).DData = doseStudyUID;
                                 dummydcm.Write(dummyFullpath);
 
