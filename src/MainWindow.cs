@@ -152,7 +152,7 @@ namespace LormeTo_RT_Anonymizer_MG
                         // throws here.
                         dcm.FindFirst(TagHelper.DoseSummationType).DData = "PLAN";
 
-                        string orgRoot = "1.2.666.11111";
+                        string orgroot = "1.2.666.11111";
                         var sequence = new Sequence() { Tag = TagHelper.ReferencedRTPlanSequence };
                         List<DICOMObject> items = new List<DICOMObject>();
 
@@ -164,7 +164,7 @@ namespace LormeTo_RT_Anonymizer_MG
                         // The new random UID is the only plan reference this converted dose holds.
                         // No existing RTPLAN carries it, so the plan search below finds nothing
                         // and a dummy plan is built with exactly this UID as its SOP Instance UID.
-                        item.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPInstanceUID, DData = GenerateInstanceUID(orgRoot) });
+                        item.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPInstanceUID, DData = GenerateInstanceUID(orgroot) });
                         items.Add(item);
                         sequence.SetData(items.ToArray());
                         dcm.ReplaceOrAdd(sequence);
@@ -937,9 +937,9 @@ namespace LormeTo_RT_Anonymizer_MG
             // The date parts are not zero-padded, so different times can give the same digits. The
             // digits of a new GUID are appended to set the results apart. No part begins with a
             // zero, as a UID requires. The result is cut to 60 characters.
-            string tag = aDate.Month.ToString() + aDate.Day.ToString() + "." + long.Parse(aDate.Hour.ToString() + aDate.Minute.ToString() + aDate.Second.ToString() + aDate.Millisecond.ToString());
-            string date_suffix = string.Concat(Guid.NewGuid().ToString().Where(char.IsDigit)).TrimStart('0');
-            string retval = orgroot + "." + tag + "." + date_suffix;
+            string timeStamp = aDate.Month.ToString() + aDate.Day.ToString() + "." + long.Parse(aDate.Hour.ToString() + aDate.Minute.ToString() + aDate.Second.ToString() + aDate.Millisecond.ToString());
+            string guidDigits = string.Concat(Guid.NewGuid().ToString().Where(char.IsDigit)).TrimStart('0');
+            string retval = orgroot + "." + timeStamp + "." + guidDigits;
             retval = (retval.Length > 60) ? retval.Substring(0, 60) : retval;
             return retval;
         }
@@ -949,11 +949,11 @@ namespace LormeTo_RT_Anonymizer_MG
             DateTime aDate = DateTime.Now;
             // The result is cut to 64 characters, the DICOM maximum for a UID. Month, day and time
             // parts are not zero-padded, and no part begins with a zero, as a UID requires.
-            string tag = aDate.Month.ToString() + aDate.Day.ToString() + "." + long.Parse(aDate.Hour.ToString() + aDate.Second.ToString() + aDate.Minute.ToString() + aDate.Millisecond.ToString());
+            string timeStamp = aDate.Month.ToString() + aDate.Day.ToString() + "." + long.Parse(aDate.Hour.ToString() + aDate.Second.ToString() + aDate.Minute.ToString() + aDate.Millisecond.ToString());
             // Only the decimal digits of the GUID are kept, because a UID may contain only digits
             // and dots. Its version digit 4 keeps the part from being empty.
-            string date_suffix = string.Concat(Guid.NewGuid().ToString().Where(char.IsDigit)).TrimStart('0');
-            string retval = orgroot + "." + tag + "." + date_suffix;
+            string guidDigits = string.Concat(Guid.NewGuid().ToString().Where(char.IsDigit)).TrimStart('0');
+            string retval = orgroot + "." + timeStamp + "." + guidDigits;
             retval = (retval.Length > 64) ? retval.Substring(0, 64) : retval;
             return retval;
         }
@@ -1248,14 +1248,14 @@ namespace LormeTo_RT_Anonymizer_MG
 
                         dcm.FindFirst(TagHelper.DoseSummationType).DData = "PLAN";
 
-                        string orgRoot = "1.2.666.11111";
+                        string orgroot = "1.2.666.11111";
                         var sequence = new Sequence() { Tag = TagHelper.ReferencedRTPlanSequence };
                         List<DICOMObject> items = new List<DICOMObject>();
 
                         var item = new DICOMObject();
 
                         item.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPClassUID, DData = "1.2.840.10008.5.1.4.1.1.481.5" });
-                        item.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPInstanceUID, DData = GenerateInstanceUID(orgRoot) });
+                        item.Add(new UniqueIdentifier() { Tag = TagHelper.ReferencedSOPInstanceUID, DData = GenerateInstanceUID(orgroot) });
                         items.Add(item);
                         sequence.SetData(items.ToArray());
                         dcm.ReplaceOrAdd(sequence);
