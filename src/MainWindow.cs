@@ -218,11 +218,11 @@ namespace LormeTo_RT_Anonymizer_MG
                             {
 
                                 var ssdcm = DICOMObject.Read(ss);
-                                string refFrameUID = ssdcm.FindFirst("00200052").DData.ToString();
+                                string refFrameUID = ssdcm.FindFirst(TagHelper.FrameOfReferenceUID).DData.ToString();
 
                                 if (refFrameUID == frameUID)
                                 {
-                                    ssSOP = ssdcm.FindFirst("00080018").DData.ToString();
+                                    ssSOP = ssdcm.FindFirst(TagHelper.SOPInstanceUID).DData.ToString();
                                     foundss = true;
                                     break;
 
@@ -248,13 +248,13 @@ namespace LormeTo_RT_Anonymizer_MG
                                 // The dummy plan takes the UID that the dose already references,
                                 // so the dose and the new plan are linked without rewriting the
                                 // dose.
-                                dummydcm.FindFirst("00080018").DData = refplanSOP;
+                                dummydcm.FindFirst(TagHelper.SOPInstanceUID).DData = refplanSOP;
                                 dummydcm.FindFirst(TagHelper.RTPlanLabel).DData = "Dummy_" + DummyCount.Text;
                                 // The counter only advances after a plan label was taken from it.
                                 // If the box is not numeric, int.Parse throws into the catch below
                                 // and no dummy plan is written.
                                 DummyCount.Text = (int.Parse(DummyCount.Text) + 1).ToString();
-                                dummydcm.FindFirst("00200052").DData = frameUID;
+                                dummydcm.FindFirst(TagHelper.FrameOfReferenceUID).DData = frameUID;
                                 // The beam-related element is set only when the template has it as
                                 // a string element; otherwise it is left alone.
                                 if (dummydcm.FindFirst("300A0013") is AbstractElement<string>)
@@ -463,7 +463,7 @@ namespace LormeTo_RT_Anonymizer_MG
                     // case the anonymized value stays.
                     if (originalStudyInstance != "fail")
                     {
-                        dcm.FindFirst(TagHelper.StudyInstanceUID).DData = (object)originalStudyInstance;
+                        dcm.FindFirst(TagHelper.StudyInstanceUID).DData = originalStudyInstance;
                     }
                     if (originalFrame != "fail")
                     {
@@ -477,14 +477,14 @@ namespace LormeTo_RT_Anonymizer_MG
                         {
                             foreach (UniqueIdentifier ssROI in dcm.FindAll(TagHelper.ReferencedFrameOfReferenceUID).ToArray())
                             {
-                                ssROI.DData = (object)originalFrame;
+                                ssROI.DData = originalFrame;
                             }
                         }
-                        if (dcm.FindFirst("30060024") is AbstractElement<string>)
+                        if (dcm.FindFirst(TagHelper.ReferencedFrameOfReferenceUID) is AbstractElement<string>)
                         {
-                            foreach (UniqueIdentifier ssROI in dcm.FindAll("30060024").ToArray())
+                            foreach (UniqueIdentifier ssROI in dcm.FindAll(TagHelper.ReferencedFrameOfReferenceUID).ToArray())
                             {
-                                ssROI.DData = (object)originalFrame;
+                                ssROI.DData = originalFrame;
                             }
                         }
                     }
@@ -695,7 +695,7 @@ namespace LormeTo_RT_Anonymizer_MG
                 var dcmSuffix = Path.GetFileName(file).ToLower().Contains(".dcm") ? "" : ".dcm";
 
                 //update progress bar value
-                progressBar.Value = count * 100 / (np);
+                progressBar.Value = count * 100 / np;
                 ProgressTextBlock.Text = "Processing....";
 
                 var outputfilePath = "";
@@ -1009,11 +1009,10 @@ namespace LormeTo_RT_Anonymizer_MG
                     }
                     // Equal name_ID_modality keys are counted. Each line prints as the key
                     // followed by its count, such as "…_RTPLAN_#3".
-                    var query = peakList.GroupBy(x => x.ToString(), (y, z) => new { Name = y, Count = z.Count() });
+                    var query = peakList.GroupBy(x => x, (y, z) => new { Name = y, Count = z.Count() });
                     foreach (var item in query)
                     {
-                        string it = item.Name.ToString(); int en = item.Count;
-                        ShowLogMsg(it + en.ToString());
+                        ShowLogMsg(item.Name + item.Count);
                     }
                     progressBar.Value = 0;
                     ProgressTextBlock.Text = "DICOM-Peak finished - Press Start to begin Anonymization";
@@ -1075,11 +1074,10 @@ namespace LormeTo_RT_Anonymizer_MG
                             count++;
                         }
                     }
-                    var query = peakList.GroupBy(x => x.ToString(), (y, z) => new { Name = y, Count = z.Count() });
+                    var query = peakList.GroupBy(x => x, (y, z) => new { Name = y, Count = z.Count() });
                     foreach (var item in query)
                     {
-                        string it = item.Name.ToString(); int en = item.Count;
-                        ShowLogMsg(it + en.ToString());
+                        ShowLogMsg(item.Name + item.Count);
                     }
                     progressBar.Value = 0;
                     ProgressTextBlock.Text = "DICOM-Peak finished - Press Start to begin Anonymization";
@@ -1144,11 +1142,10 @@ namespace LormeTo_RT_Anonymizer_MG
                             count++;
                         }
                     }
-                    var query = peakList.GroupBy(x => x.ToString(), (y, z) => new { Name = y, Count = z.Count() });
+                    var query = peakList.GroupBy(x => x, (y, z) => new { Name = y, Count = z.Count() });
                     foreach (var item in query)
                     {
-                        string it = item.Name.ToString(); int en = item.Count;
-                        ShowLogMsg(it + en.ToString());
+                        ShowLogMsg(item.Name + item.Count);
                     }
                     progressBar.Value = 0;
                     ProgressTextBlock.Text = "Linac-Peak finished - Press Start to begin Anonymization";
@@ -1297,11 +1294,11 @@ namespace LormeTo_RT_Anonymizer_MG
                             {
 
                                 var ssdcm = DICOMObject.Read(ss);
-                                string refFrameUID = ssdcm.FindFirst("00200052").DData.ToString();
+                                string refFrameUID = ssdcm.FindFirst(TagHelper.FrameOfReferenceUID).DData.ToString();
 
                                 if (refFrameUID == frameUID)
                                 {
-                                    ssSOP = ssdcm.FindFirst("00080018").DData.ToString();
+                                    ssSOP = ssdcm.FindFirst(TagHelper.SOPInstanceUID).DData.ToString();
                                     foundss = true;
                                     break;
 
@@ -1318,10 +1315,10 @@ namespace LormeTo_RT_Anonymizer_MG
                                 if (System.IO.File.Exists(dummyFullpath)) System.IO.File.Delete(dummyFullpath);
                                 System.IO.File.Copy(TemplateLocationTextBox.Text, dummyFullpath);
                                 var dummydcm = DICOMObject.Read(dummyFullpath);
-                                dummydcm.FindFirst("00080018").DData = refplanSOP;
+                                dummydcm.FindFirst(TagHelper.SOPInstanceUID).DData = refplanSOP;
                                 dummydcm.FindFirst(TagHelper.RTPlanLabel).DData = "Dummy_" + DummyCount.Text;
                                 DummyCount.Text = (int.Parse(DummyCount.Text) + 1).ToString();
-                                dummydcm.FindFirst("00200052").DData = frameUID;
+                                dummydcm.FindFirst(TagHelper.FrameOfReferenceUID).DData = frameUID;
                                 if (dummydcm.FindFirst("300A0013") is AbstractElement<string>)
                                 {
                                     dummydcm.FindFirst("300A0013").DData = doseSOP;
