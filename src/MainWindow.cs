@@ -480,13 +480,6 @@ namespace LormeTo_RT_Anonymizer_MG
                                 ssROI.DData = originalFrame;
                             }
                         }
-                        if (dcm.FindFirst(TagHelper.ReferencedFrameOfReferenceUID) is AbstractElement<string>)
-                        {
-                            foreach (UniqueIdentifier ssROI in dcm.FindAll(TagHelper.ReferencedFrameOfReferenceUID).ToArray())
-                            {
-                                ssROI.DData = originalFrame;
-                            }
-                        }
                     }
                 }
 
